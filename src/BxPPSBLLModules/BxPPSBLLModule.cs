@@ -1,0 +1,40 @@
+using System;
+using BxPPSInterfaces;
+using BxLib;
+using BxLibCore;
+using BxDALforADONET;
+using BxPPSDALModules;
+using SAPbobsCOM;
+using BxPPSDataSets;
+using BxPPSDataSets.BxPPSDataSetTableAdapters;
+using BxDALInterfaces;
+using BxLocalization;
+
+namespace BxPPSBLLModules
+{
+    public partial class BxPPSBLLModule : BxDALInterfaces.BxBLLModule
+    {
+        /// <summary>
+        /// Connection settings for the database this module works against; kept per instance of the
+        /// partial class.
+        /// </summary>
+        private BxDALInterfaces.BxDBConnectionParams myDBConnectionParams;
+        private BxPPSDALModules.BxPPSDALModule myDAL;
+        private String myTempCode;
+
+        /// <summary>
+        /// Document type number the ERP uses for goods issues.
+        /// </summary>
+        protected const int DOCTYPE_GoodsIssue = 60;
+
+        /// <summary>
+        /// Screen type numbers are held as strings because the ERP identifies its screens by string
+        /// type.
+        /// </summary>
+        protected const String FORMTYPE_Warehouses = "62";
+        protected const String FORMTYPE_BusinessPartners = "134";
+        protected const String FORMTYPE_Employees = "60100";
+        protected const String FORMTYPE_ItemGroup = "63";
+        protected const String FORMTYPE_ItemMasterData = "150";
+    }
+}
