@@ -1,8 +1,4 @@
 using System;
-using BxPPSBLLModules.BxPPSSerializationMisc.SBO73Objects;
-using SO = BxPPSBLLModules.BxPPSSerializationMisc.SBO73Objects;
-using BxLib.Cfg;
-using BxLib.DesignPatterns;
 using BxLibCore;
 using BxPPS_BLL;
 using BxPPS_DAL;
@@ -12,7 +8,6 @@ using BxDALforSBODIAPI;
 
 
 using System.Collections.Generic;
-using BxPPSBLLModules.BxPPS_BLL.BxProductionOrderDocNumbering;
 using L = BxPPSLocalization.L;
 
 namespace BxPPSBLLModules

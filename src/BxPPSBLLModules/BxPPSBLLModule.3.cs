@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using SAPbobsCOM;
 using BxLibCore;
 using BxPPSDataSets;
-using BxPPSDataSets.DataObjects.UserObjects;
 using BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
 using BxDALInterfaces;
-using BxPPSDALModules;
-using BxPPSDALModules.BxDALforADONET;
-using BxDALforSBODIAPI;
-using BxLib.CRUC;
 using BxPPSLocalization;
 
 namespace BxPPSBLLModules
@@ -365,7 +358,7 @@ namespace BxPPSBLLModules
                         // when both PDC quantities and outsourced purchase order lines refer to
                         // the same line. PDC rows are read first, so they decide which lines are
                         // looked up first.
-                        BxDictionary<string, BxPPSDataSet.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> refPolno2ProdOrderLine2 = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
+                        BxDictionary<string, BxPPSDataSets.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> refPolno2ProdOrderLine2 = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
                         foreach (BxPPSDataSet.PDCProductQuantitiesRow r in resOPPQ.Rows)
                             if ((r.ProductType == BxPPSDataSet.VVProductTypeEnum.SecondaryProduct || r.ProductType == BxPPSDataSet.VVProductTypeEnum.IncompleteProduct) &&
                                 !refPolno2ProdOrderLine2.ContainsKey(r.ProductionOrderProductLineID))
@@ -499,7 +492,7 @@ namespace BxPPSBLLModules
                             // Deduplicates product lines found through both PDC quantities and
                             // outsourced purchase order lines. Each line is queried once and
                             // issued once per receipt line.
-                            BxDictionary<string, BxPPSDataSet.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> refPolno2ProdOrderLine2 = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
+                            BxDictionary<string, BxPPSDataSets.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> refPolno2ProdOrderLine2 = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
                             foreach (BxPPSDataSet.PDCProductQuantitiesRow r in resOPPQ.Rows)
                                 if ((r.ProductType == BxPPSDataSet.VVProductTypeEnum.SecondaryProduct || r.ProductType == BxPPSDataSet.VVProductTypeEnum.IncompleteProduct) &&
                                     !refPolno2ProdOrderLine2.ContainsKey(r.ProductionOrderProductLineID))

@@ -367,7 +367,7 @@ namespace BxPPSBLLModules
 					Table.PDCMaterialQuantitiesDataTable issuedMaterials;
 					Table.PDCProductQuantitiesDataTable receivedProducts;
 
-					PDCBookingGenerateQuantitiesInner(dal, tx, startBooking,
+					PDCBookingGenerateQuantitiesInner(dal, tx, new List<Table.PDCBookingRow> { startBooking },
 						out serialBatchNumbers, out issuedMaterials, out receivedProducts);
 
 					PDCBookingCreateInner(dal, tx, startBooking, serialBatchNumbers, issuedMaterials, receivedProducts,

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Odbc;
 using BxDALInterfaces;
-using BxDALforADONET;
-using BxDALforSBODIAPI;
 using BxLibCore;
-using BxLibCore.ConstantsAndEnums;
 using BxPPS_BLL;
-using BxPPS_DAL;
 using BxPPSDALModules;
 using BxPPSDataSets;
 using BxPPSDataObjectSet = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
-using BxPPSLocalization;
-using TxDataSets;
 
 namespace BxPPSBLLModules
 {

@@ -1,14 +1,4 @@
 using System;
-using BxPPSInterfaces;
-using BxLib;
-using BxLibCore;
-using BxDALforADONET;
-using BxPPSDALModules;
-using SAPbobsCOM;
-using BxPPSDataSets;
-using BxPPSDataSets.BxPPSDataSetTableAdapters;
-using BxDALInterfaces;
-using BxLocalization;
 
 namespace BxPPSBLLModules
 {

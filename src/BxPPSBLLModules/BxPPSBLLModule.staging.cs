@@ -6,13 +6,9 @@ using BxLibCore;
 using BxPPS_DAL;
 using BxPPSDALModules;
 using BxPPSDataSets;
-using BxPPSDataSets.DataObjects;
-using BxPPSBLLModules.BxPPSBLLDataObjectSets;
 using BxPPSLocalization;
 
 using IVDatasets = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
-using SBO = SAPbobsCOM;
-using StqRDatasets = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
 
 
 namespace BxPPSBLLModules
@@ -39,6 +35,8 @@ namespace BxPPSBLLModules
 		public virtual string BXPREFIX_PDCGoodsIssueAdjust { get { return "GA."; } }
 		public virtual string BXPREFIX_PDCMainProductReceipt { get { return "MP."; } }
 		public virtual string BXPREFIX_PDCByUfProductReceipt { get { return "OP."; } }
+		public virtual string BXPREFIX_ReceiptFromProductionGoodsIssueAdjust { get { return "RA."; } }
+		public virtual string BXPREFIX_OutsourcingGoodsIssueAdjust { get { return "OA."; } }
 
 
 		/// <summary>
@@ -96,17 +94,12 @@ namespace BxPPSBLLModules
 			{
 				if (issueForProdLines.Count > 0)
 				{
-					// Both account codes are read only when there are material lines to issue,
-					// inside the ADO.NET transaction. They go to IssueForProduction for the
-					// variance and disassembly postings.
-					string accountCodeVariance = GetBXConfigValue((BxIDALTransaction)atx, BXCFGCODE_PDCImbalancebookingofmaterials);
-					string accountCodeDisassembly = GetBXConfigValue((BxIDALTransaction)atx, BXCFGCODE_PDCAccountformaterialstodisassemble);
 					// Unlike the other steps, this call sets errorMessage through an out
 					// parameter. Whatever it leaves there decides whether the goods issues still
 					// run.
 					IssueForProduction(atx, stx, issueForProdLines, issueReceiptLineSerialBatches, booking.ProductionOrderDocEntry, BxCoreUtility.NULL_Int,
 						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCMaterialsIssue + proMT, null,
-						false, out errorMessage, booking.PostingDate, GetDocumentNumberingSeries_IssueForProduction(stx), accountCodeVariance, accountCodeDisassembly);
+						false, out errorMessage, booking.PostingDate, GetDocumentNumberingSeries_IssueForProduction(stx), null, null);
 
 					AppendResult(ref result, errorMessage);
 				}
@@ -472,6 +465,30 @@ namespace BxPPSBLLModules
 			BxPPSDataSet.IssueReceiptLineSerialBatchRequestDataTable issueReceiptLineSerialBatches,
 			ref int code)
 		{
+			BxPPSDataSet.PDCProductQuantitiesRow product = (BxPPSDataSet.PDCProductQuantitiesRow)dr;
+			// The goods-issue line took the counter's value just before this call.
+			string reqLineCode = (code - 1).ToString();
+
+			foreach (BxPPSDataSet.PDCSerialBatchRow r in pdcSerialBatchesThisBooking)
+			{
+				if (r.IsForMaterial) continue;
+				if (r.ItemCode != product.ProductCode) continue;
+				if (r.IsRejected) continue;
+
+				BxPPSDataSet.IssueReceiptLineSerialBatchRequestRow bl =
+					issueReceiptLineSerialBatches.NewIssueReceiptLineSerialBatchRequestRow();
+				bl.Code = bl.Name = code.ToString();
+				code++;
+
+				bl.GoodsIssueLineReqCodeTrans = reqLineCode;
+
+				bl.ItemCodeTrans = r.ItemCode;
+				bl.SerialBatchNoTrans = r.SerialBatchNo;
+				bl.IsSerialNumberTrans = r.IsSerialNumber;
+				bl.QuantityTrans = r.Quantity;
+
+				issueReceiptLineSerialBatches.AddIssueReceiptLineSerialBatchRequestRow(bl);
+			}
 		}
 
 		#endregion // Auxiliary Processing
