@@ -24,7 +24,6 @@ namespace BxDALforSBODIAPI
             m_Document = company.GetDocuments(objectType);
         }
 
-        public int DocEntry { get { return m_Document.DocEntry; } }
         public int Series { get { return m_Document.Series; } set { m_Document.Series = value; } }
         public DateTime DocDate { get { return m_Document.DocDate; } set { m_Document.DocDate = value; } }
         public DateTime TaxDate { get { return m_Document.TaxDate; } set { m_Document.TaxDate = value; } }
@@ -35,7 +34,6 @@ namespace BxDALforSBODIAPI
         public string Comments { get { return m_Document.Comments; } set { m_Document.Comments = value; } }
         public string JournalMemo { get { return m_Document.JournalMemo; } set { m_Document.JournalMemo = value; } }
 
-        public int Document_Lines_Count { get { return m_Document.Lines.Count; } }
         public Document_Lines_BaseTypeEnum Document_Lines_BaseType { get { return (Document_Lines_BaseTypeEnum)m_Document.Lines.BaseType; } set { m_Document.Lines.BaseType = (int)value; } }
         public int Document_Lines_BaseEntry { get { return m_Document.Lines.BaseEntry; } set { m_Document.Lines.BaseEntry = value; } }
         public int Document_Lines_BaseLine { get { return m_Document.Lines.BaseLine; } set { m_Document.Lines.BaseLine = value; } }
@@ -50,11 +48,6 @@ namespace BxDALforSBODIAPI
         public void Document_Lines_Add()
         {
             m_Document.Lines.Add();
-        }
-
-        public void Document_Lines_SetCurrentLine(int index)
-        {
-            m_Document.Lines.SetCurrentLine(index);
         }
 
         public void Document_Lines_SerialNumbers_Add(string serialNumber, double quantity)

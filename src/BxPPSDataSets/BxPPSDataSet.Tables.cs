@@ -17,7 +17,6 @@ namespace BxPPSDataSets
         public class GoodsIssueRow : BxRow
         {
             internal GoodsIssueRow(DataRowBuilder builder) : base(builder) { }
-            public int OutsourcingPuODocNumber { get { return I("OutsourcingPuODocNumber"); } set { Set("OutsourcingPuODocNumber", value); } }
         }
 
         public class GoodsIssueLineRequestDataTable : BxTable<GoodsIssueLineRequestRow>
@@ -121,15 +120,11 @@ namespace BxPPSDataSets
         {
             public ItemWarehousesDataTable() : base("ItemWarehouses", b => new ItemWarehousesRow(b), new[] { "ItemCodeSBO", "WarehouseCodeSBO" },
                 "ItemCodeSBO", S, "WarehouseCodeSBO", S, "WIPAccountSBO", S) { }
-            public DataColumn ItemCodeSBOColumn { get { return Column("ItemCodeSBO"); } }
-            public DataColumn WarehouseCodeSBOColumn { get { return Column("WarehouseCodeSBO"); } }
         }
 
         public class ItemWarehousesRow : BxRow
         {
             internal ItemWarehousesRow(DataRowBuilder builder) : base(builder) { }
-            public string ItemCodeSBO { get { return S("ItemCodeSBO"); } set { Set("ItemCodeSBO", value); } }
-            public string WarehouseCodeSBO { get { return S("WarehouseCodeSBO"); } set { Set("WarehouseCodeSBO", value); } }
             public string WIPAccountSBO { get { return S("WIPAccountSBO"); } set { Set("WIPAccountSBO", value); } }
         }
 
@@ -220,7 +215,6 @@ namespace BxPPSDataSets
             internal PDCOperationParametersRow(DataRowBuilder builder) : base(builder) { }
             public string Code { get { return S("Code"); } set { Set("Code", value); } }
             public string Name { get { return S("Name"); } set { Set("Name", value); } }
-            public string PDCBookingCode { get { return S("PDCBookingCode"); } set { Set("PDCBookingCode", value); } }
         }
 
         public class PDCProductQuantitiesDataTable : BxTable<PDCProductQuantitiesRow>
@@ -228,8 +222,6 @@ namespace BxPPSDataSets
             public PDCProductQuantitiesDataTable() : base("PDCProductQuantities", b => new PDCProductQuantitiesRow(b), new[] { "Code" },
                 "Code", S, "Name", S, "BookingCode", S, "ProductCode", S, "ProductType", I, "CompletedQuantity", D, "RejectedQuantity", D, "ProductionOrderProductLineID", S, "ProductionOrderOperationID", S, "ProdOrderDocEntry", I, "ProdOrderDocNum", I) { }
             public DataColumn BookingCodeColumn { get { return Column("BookingCode"); } }
-            public DataColumn ProdOrderDocEntryColumn { get { return Column("ProdOrderDocEntry"); } }
-            public DataColumn ProdOrderDocNumColumn { get { return Column("ProdOrderDocNum"); } }
             public PDCProductQuantitiesRow NewPDCProductQuantitiesRow() { return NewTypedRow(); }
             public void AddPDCProductQuantitiesRow(PDCProductQuantitiesRow row) { Rows.Add(row); }
         }
@@ -286,7 +278,6 @@ namespace BxPPSDataSets
         {
             internal PriceListRow(DataRowBuilder builder) : base(builder) { }
             public int PriceListNoSBO { get { return I("PriceListNoSBO"); } set { Set("PriceListNoSBO", value); } }
-            public string PriceListNameSBO { get { return S("PriceListNameSBO"); } set { Set("PriceListNameSBO", value); } }
         }
 
         public class ProductTrees_LinesDataTable : BxTable<ProductTrees_LinesRow>
@@ -300,7 +291,6 @@ namespace BxPPSDataSets
         public class ProductTrees_LinesRow : BxRow
         {
             internal ProductTrees_LinesRow(DataRowBuilder builder) : base(builder) { }
-            public string Father { get { return S("Father"); } set { Set("Father", value); } }
             public string Code { get { return S("Code"); } set { Set("Code", value); } }
             public decimal PriceSBO { get { return D("PriceSBO"); } set { Set("PriceSBO", value); } }
         }
@@ -364,7 +354,6 @@ namespace BxPPSDataSets
             public DataColumn DocEntryColumn { get { return Column("DocEntry"); } }
             public DataColumn LineNumberSBOColumn { get { return Column("LineNumberSBO"); } }
             public DataColumn RowTypeColumn { get { return Column("RowType"); } }
-            public DataColumn MilestoneGroupColumn { get { return Column("MilestoneGroup"); } }
         }
 
         public class ProductionOrders_LinesRow : BxRow
@@ -433,7 +422,6 @@ namespace BxPPSDataSets
             public PurchaseOrderLineProductsDataTable() : base("PurchaseOrderLineProducts", b => new PurchaseOrderLineProductsRow(b), new[] { "Code" },
                 "Code", S, "Name", S, "PurchaseOrderLineExtensionCode", S, "ProductCode", S, "ProductType", I, "ProductionOrderProductLineID", S, "ProductionOrderOperationID", S) { }
             public DataColumn PurchaseOrderLineExtensionCodeColumn { get { return Column("PurchaseOrderLineExtensionCode"); } }
-            public DataColumn ProductCodeColumn { get { return Column("ProductCode"); } }
             public DataColumn ProductTypeColumn { get { return Column("ProductType"); } }
             public DataColumn ProductionOrderOperationIDColumn { get { return Column("ProductionOrderOperationID"); } }
         }
@@ -462,7 +450,6 @@ namespace BxPPSDataSets
         public class PurchaseOrders_LinesRow : BxRow
         {
             internal PurchaseOrders_LinesRow(DataRowBuilder builder) : base(builder) { }
-            public int DocEntrySBO { get { return I("DocEntrySBO"); } set { Set("DocEntrySBO", value); } }
             public int LineNumSBO { get { return I("LineNumSBO"); } set { Set("LineNumSBO", value); } }
             public string ItemCodeSBO { get { return S("ItemCodeSBO"); } set { Set("ItemCodeSBO", value); } }
         }
@@ -478,7 +465,6 @@ namespace BxPPSDataSets
         {
             internal PurchaseOrders_TextLinesRow(DataRowBuilder builder) : base(builder) { }
             public int DocEntry { get { return I("DocEntry"); } set { Set("DocEntry", value); } }
-            public int LineSeqSBO { get { return I("LineSeqSBO"); } set { Set("LineSeqSBO", value); } }
             public string LineTextSBO { get { return S("LineTextSBO"); } set { Set("LineTextSBO", value); } }
         }
 
@@ -627,7 +613,6 @@ namespace BxPPSDataSets
             internal UserQueryRow(DataRowBuilder builder) : base(builder) { }
             public string Code { get { return S("Code"); } set { Set("Code", value); } }
             public string Name { get { return S("Name"); } set { Set("Name", value); } }
-            public string Category { get { return S("Category"); } set { Set("Category", value); } }
             public string QueryText { get { return S("QueryText"); } set { Set("QueryText", value); } }
         }
     }

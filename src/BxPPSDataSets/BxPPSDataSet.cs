@@ -15,7 +15,6 @@ namespace BxPPSDataSets
         public GoodsIssueDataTable GoodsIssue { get; } = new GoodsIssueDataTable();
         public ItemsDataTable Items { get; } = new ItemsDataTable();
         public ItemPricesDataTable ItemPrices { get; } = new ItemPricesDataTable();
-        public ItemWarehousesDataTable ItemWarehouses { get; } = new ItemWarehousesDataTable();
         public PDCBookingDataTable PDCBooking { get; } = new PDCBookingDataTable();
         public PDCMaterialQuantitiesDataTable PDCMaterialQuantities { get; } = new PDCMaterialQuantitiesDataTable();
         public PDCOperationParametersDataTable PDCOperationParameters { get; } = new PDCOperationParametersDataTable();

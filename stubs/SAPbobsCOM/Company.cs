@@ -29,7 +29,6 @@ namespace SAPbobsCOM
         private NpgsqlConnection connection;
         private NpgsqlTransaction transaction;
         private string lastErrorDescription = "";
-        private int lastErrorCode;
         private string newObjectKey = "";
 
         public string Server { get; set; }
@@ -154,11 +153,6 @@ namespace SAPbobsCOM
             return lastErrorDescription;
         }
 
-        public int GetLastErrorCode()
-        {
-            return lastErrorCode;
-        }
-
         public Documents GetDocuments(BoObjectTypes type)
         {
             return new Documents(this, type);
@@ -181,7 +175,6 @@ namespace SAPbobsCOM
 
         internal int SetError(int code, string description)
         {
-            lastErrorCode = code;
             lastErrorDescription = description ?? "";
             return code;
         }

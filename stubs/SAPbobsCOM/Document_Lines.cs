@@ -20,11 +20,6 @@ namespace SAPbobsCOM
             lines.Add(new Line());
         }
 
-        public int Count
-        {
-            get { return lines.Count; }
-        }
-
         public string ItemCode
         {
             get { return lines[current].ItemCode; }
@@ -83,15 +78,6 @@ namespace SAPbobsCOM
         {
             get { return lines[current].BaseLine ?? 0; }
             set { lines[current].BaseLine = value; }
-        }
-
-        public void SetCurrentLine(int index)
-        {
-            if (index < 0 || index >= lines.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(index));
-            }
-            current = index;
         }
 
         public void Add()

@@ -24,9 +24,9 @@ namespace SAPbobsCOM
             Lines = new Document_Lines();
         }
 
-        public int DocEntry { get; private set; }
+        private int DocEntry { get; set; }
 
-        public BoObjectTypes ObjectType { get; private set; }
+        private BoObjectTypes ObjectType { get; set; }
 
         public int Series { get; set; }
 

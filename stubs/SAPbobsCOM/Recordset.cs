@@ -27,11 +27,6 @@ namespace SAPbobsCOM
             get { return position >= rows.Count; }
         }
 
-        public int RecordCount
-        {
-            get { return rows.Count; }
-        }
-
         public int FieldCount
         {
             get { return names.Count; }
@@ -98,18 +93,5 @@ namespace SAPbobsCOM
             return rows[position][index];
         }
 
-        public object GetValue(string fieldName)
-        {
-            int index = names.IndexOf(fieldName);
-            if (index < 0)
-            {
-                index = names.FindIndex(name => string.Equals(name, fieldName, StringComparison.OrdinalIgnoreCase));
-            }
-            if (index < 0)
-            {
-                throw new ArgumentException("No field named " + fieldName + ".", nameof(fieldName));
-            }
-            return GetValue(index);
-        }
     }
 }

@@ -25,7 +25,7 @@ namespace SAPbobsCOM
             TableName = tableName;
         }
 
-        public string TableName { get; private set; }
+        private string TableName { get; set; }
 
         public bool GetByKey(params object[] keyValues)
         {
@@ -68,16 +68,6 @@ namespace SAPbobsCOM
         public void SetValue(string columnName, object value)
         {
             values[columnName] = value ?? DBNull.Value;
-        }
-
-        public object GetValue(string columnName)
-        {
-            object value;
-            if (values.TryGetValue(columnName, out value) || row.TryGetValue(columnName, out value))
-            {
-                return value;
-            }
-            throw new ArgumentException("No value for column " + columnName + ".", nameof(columnName));
         }
 
         public int Add()
