@@ -487,7 +487,7 @@ namespace BxPPSBLLModules
                                 filterPOLP += " AND 1 = 0";
 
                             var polps = dalmodule.PurchaseOrderLineProductsQuery(tx, filterPOLP);
-                            var resOPPQ = dalmodule.PDCProductQuantitiesQueryForProdOrderDocNum(tx, line.ProductionOrderDocNumTrans);
+                            var resOPPQ = dalmodule.PDCProductQuantitiesQueryForProdOrderDocEntry(tx, line.ProductionOrderDocNumTrans);
 
                             // Deduplicates product lines found through both PDC quantities and
                             // outsourced purchase order lines. Each line is queried once and

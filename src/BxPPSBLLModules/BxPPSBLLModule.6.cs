@@ -498,7 +498,10 @@ namespace BxPPSBLLModules
             {
                 BxCoreUtility.SetRowStateAddedOrModified(pdcBooking, true);
             }
-            tx.UpdateUserTable((BxPPSDataSet.PDCBookingDataTable)pdcBooking.Table);
+            BxPPSDataSet.PDCBookingDataTable bookingTable = BxPPSDataSet.Me.NewPDCBookingDataTable();
+            bookingTable.ImportRow(pdcBooking);
+            tx.UpdateUserTable(bookingTable);
+            pdcBooking.AcceptChanges();
 
             PDCBookingWriteRows(tx, serialBatchNumbers, "BookingCode", pdcBooking.Code, seq, create);
             PDCBookingWriteRows(tx, usedMaterials, "BookingCode", pdcBooking.Code, seq, create);

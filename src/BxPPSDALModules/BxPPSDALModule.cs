@@ -297,7 +297,7 @@ namespace BxPPSDALModules
                     doc.Document_Lines_WarehouseCode = line.WarehouseTrans;
                     if (!line.AccountCodeTrans.IsEmpty()) doc.Document_Lines_AccountCode = line.AccountCodeTrans;
                     if (!line.UnitPriceTrans.IsEmpty()) doc.Document_Lines_UnitPrice = line.UnitPriceTrans.DecimalToDouble();
-                }, serialsBatches, (line, sb) => sb.ReceiveFromProductionLineReqCodeTrans == line.Code,
+                }, serialsBatches, (line, sb) => sb.ReceiveFromProductionLineReqCodeTrans == line.Code || sb.IssueForProductionLineReqCodeTrans == line.Code,
                     puODocNum, docDate, postingDate, ref2, comments, journalMemo, documentNumberingSeries, throwExceptionOnError, out errorMessage);
             }
         }

@@ -165,6 +165,12 @@ namespace BxPPSBLLModules.Tests
                 db.Line(1, "BP1", 2, "BY", -0.5M, BxPPSDataSet.VVBOMRowTypeEnum.Byproduct, BxPPSDataSet.VVMilestoneTypeEnum.Product);
                 Ext(db, "E1");
                 Prod(db, "P1", "E1", "BY", BxPPSDataSet.VVProductTypeEnum.SecondaryProduct, "BP1", "OP1");
+                // BC1 is named only by a booking of order 1 (DocNum 1001); F9 by a booking of order 9 whose DocNum is 1.
+                db.Line(1, "BC1", 3, "BYC", -0.05M, BxPPSDataSet.VVBOMRowTypeEnum.Byproduct, BxPPSDataSet.VVMilestoneTypeEnum.Product);
+                db.Line(9, "F9", 1, "FOREIGN", -1, BxPPSDataSet.VVBOMRowTypeEnum.Byproduct, BxPPSDataSet.VVMilestoneTypeEnum.Product);
+                db.Exec("INSERT INTO \"PDCBooking\" (\"Code\", \"ProductionOrderDocEntry\", \"ProductionOrderDocNum\") VALUES ('B1', 1, 1001), ('B9', 9, 1)");
+                db.Exec("INSERT INTO \"PDCProductQuantities\" (\"Code\", \"BookingCode\", \"ProductType\", \"ProductionOrderProductLineID\") "
+                    + "VALUES ('Q1', 'B1', 2, 'BC1'), ('Q9', 'B9', 2, 'F9')");
                 string msg;
 
                 new BxPPSBLLModule(db.Session).ReceiptFromProductionMainProductOutsourced(db.Session, Receipt(1, 4m), null, "E1", Date, "r2", "c",
@@ -175,7 +181,7 @@ namespace BxPPSBLLModules.Tests
                 Assert.Equal("500", PuODocNum(db, receipt));
                 Dictionary<string, object> issue = Docs(db, 60).Single();
                 Assert.True((int)issue["DocEntry"] > receipt);
-                Assert.Equal(new[] { "BY:2:01" }, ItemLines(db, (int)issue["DocEntry"]));
+                Assert.Equal(new[] { "BY:2:01", "BYC:0.2:01" }, ItemLines(db, (int)issue["DocEntry"]).OrderBy(l => l));
             }
         }
 

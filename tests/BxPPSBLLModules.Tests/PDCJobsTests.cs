@@ -317,6 +317,47 @@ namespace BxPPSBLLModules.Tests
             }
         }
 
+        [Fact]
+        public void MaterialComingBackIsReceivedWithItsBatch()
+        {
+            using (TestDatabase db = new TestDatabase())
+            {
+                db.ProductionOrder();
+                db.Item("MAT", batches: true);
+                db.Item("FG");
+                BxPPSBLLModule module = new BxPPSBLLModule(db.Session);
+                BxPPSDataSet.PDCBookingRow booking = TestData.Booking(Pc.EndJob, 4);
+                BxPPSDataSet.PDCSerialBatchDataTable batches = BxPPSDataSet.Me.NewPDCSerialBatchDataTable();
+                batches.Rows.Add("-1", "-1", null, "MAT", "RZ-BACK", 0.5M, true, false, false, "OP1", "WC1");
+                module.PDCBookingCreate(db.Session, booking, batches, Materials(-0.5M), Products(4), null, null);
+
+                Assert.True(module.PDCBookingProcess(db.Session, booking, out string message), message);
+                Assert.Equal(new[] { "59 MAT 0.5 RZ-BACK 0.5" }, Join(db.Rows("SELECT d.\"ObjType\", l.\"ItemCode\", l.\"Quantity\", s.\"Number\", "
+                    + "s.\"Quantity\" AS \"BatchQuantity\" FROM \"SBODocumentSerialBatch\" s JOIN \"SBODocumentLines\" l USING (\"DocEntry\", \"LineNum\") "
+                    + "JOIN \"SBODocuments\" d USING (\"DocEntry\")")).Split(';'));
+            }
+        }
+
+        [Fact]
+        public void BookingsOfOneTableAreCreatedOneByOne()
+        {
+            using (TestDatabase db = Order())
+            {
+                BxPPSDataSet.PDCBookingRow first = TestData.Booking(Pc.EndJob, 1), second = TestData.Booking(Pc.EndJob, 2);
+                first.Code = "-5";
+                second.Code = "-6";
+                BxPPSDataSet.PDCBookingDataTable table = (BxPPSDataSet.PDCBookingDataTable)first.Table;
+                table.ImportRow(second);
+                BxPPSBLLModule module = new BxPPSBLLModule(db.Session);
+
+                string[] codes = table.ToArray().Select(b => module.PDCBookingCreate(db.Session, b, null, null, null, null, null)).ToArray();
+
+                Assert.Equal(codes[0] + " 1;" + codes[1] + " 2",
+                    Join(db.Rows("SELECT \"Code\", \"CompletedQuantity\" FROM \"PDCBooking\" ORDER BY \"CompletedQuantity\"")));
+                Assert.DoesNotContain(codes, c => c.StartsWith("-"));
+            }
+        }
+
         #endregion
 
         #region Helpers
