@@ -75,6 +75,8 @@ namespace BxPPSBLLModules
                             foreach (BxPPSDataSets.BxPPSDataSet.StockTransferLineRequestRow lineRow in lines)
                             {
                                 BxPPSDataSets.BxPPSDataSet.PurchaseOrderLineMaterialsRow puOLineMaterial = puOLineMaterials.FindRowByPuOLineExtCodeAndItemCode(purchaseOrderLineExtCode, lineRow.ItemCodeTrans);
+                                if (puOLineMaterial == null)
+                                    throw new Exception(L.NoPurchaseOrderLineMaterialFoundForFilterFormat(filter));
                                 // Transferred quantities are accumulated in memory and saved at
                                 // the UpdateUserTable call in the same DI transaction as the
                                 // transfer. A rollback therefore undoes both.
@@ -124,8 +126,9 @@ namespace BxPPSBLLModules
                                  , throwExceptionOnError, out errorMessage, BxPPSDataSets.BxPPSDataSet.VVPDCTransactionTypeEnum.None);
 
                             // The DI transaction commits first, then the read transaction. A
-                            // failure before either commit rolls back whichever is still open.
-                            tx.Commit();
+                            // failure before either commit rolls back whichever is still open; a
+                            // transfer that reports an error rolls back the material quantities.
+                            if (errorMessage.IsEmpty()) tx.Commit(); else tx.Rollback();
                             atx_read.Commit();
 
                             return res;
@@ -470,9 +473,11 @@ namespace BxPPSBLLModules
                                         throw new Exception(L.NoPurchaseOrderLineMaterialFoundForFilterFormat(filter));
 
                                     // Delivered quantity is accumulated here and persisted before
-                                    // the issue is posted, inside the same DI transaction.
+                                    // the issue is posted, inside the same DI transaction. A material
+                                    // row already read for an earlier line is counted on that copy.
+                                    BxPPSDataSets.BxPPSDataSet.PurchaseOrderLineMaterialsDataTable earlier = purchOrderLineMaterialRows.Find(dt => dt[0].Code == puOLineMaterials[0].Code);
+                                    if (earlier == null) purchOrderLineMaterialRows.Add(puOLineMaterials); else puOLineMaterials = earlier;
                                     puOLineMaterials[0].QuantityDelivered += lineRow.QuantityTrans;
-                                    purchOrderLineMaterialRows.Add(puOLineMaterials);
 
                                     filter = BxPPSDataSets.BxPPSDataSet.Me.PurchaseOrderLineExtension.CodeColumn.ClauseEQ(purchaseOrderLineExtCode);
                                     BxPPSDataSets.BxPPSDataSet.PurchaseOrderLineExtensionRow puOLineExt = dal.PurchaseOrderLineExtensionQuery(atx_read, filter, null);
@@ -525,7 +530,8 @@ namespace BxPPSBLLModules
                             // transaction rather than taken from the caller.
                             int res = IssueForProduction(atx_read, tx, lines, serialsBatches, prodOrderRow.AbsoluteEntrySBO, puODocNum, docDate, ref2, comments, journalMemo
                                 , throwExceptionOnError, out errorMessage, GetDocumentNumberingSeries_IssueForProduction(tx));
-                            tx.Commit();
+                            // An issue that reports an error keeps no delivered quantities.
+                            if (errorMessage.IsEmpty()) tx.Commit(); else tx.Rollback();
                             atx_read.Commit();
                             return res;
                         }

@@ -95,10 +95,11 @@ namespace BxPPSBLLModules
                                     resources = dal.WorkCenterAllocationsQuery(atx, BxDALModuleBase.ClauseEQ(BxPPSDataSet.Me.ResourceAllocation.CodeColumn, booking.AllocationCode));
                                     try
                                     { // in some situation booking.AllocationCode id wrong, so this code
-                                        resources = dal.WorkCenterAllocationsQuery(atx, BxDALModuleBase.ClauseEQ(BxPPSDataSet.Me.ResourceAllocation.ProductionOrderOperationIDColumn, booking.ProductionOrderOperationID));
-                                        // Zero or several allocations for the operation cannot be
-                                        // matched to one row. resources becomes null and the
-                                        // allocation update below is skipped.
+                                        if (resources.Count != 1)
+                                            resources = dal.WorkCenterAllocationsQuery(atx, BxDALModuleBase.ClauseEQ(BxPPSDataSet.Me.ResourceAllocation.ProductionOrderOperationIDColumn, booking.ProductionOrderOperationID));
+                                        // When the code finds no single row and the operation has
+                                        // zero or several allocations, resources becomes null and
+                                        // the allocation update below is skipped.
                                         if (resources.Count == 1)
                                             booking.AllocationCode = resources[0].Code;
                                         else
@@ -367,8 +368,8 @@ namespace BxPPSBLLModules
                                 bool anyResNotClosed = true;
                                 // The operation state is derived from all its allocations.
                                 // Example: allocations {CLOSED, PAUSED} give anyResNotNew true and
-                                // anyResNotClosed false, so the state is InProgress. {PAUSED}
-                                // alone gives Closed, and {NEW} gives Open. With no allocations
+                                // anyResNotClosed false, so the state is InProgress. Only
+                                // closed allocations give Closed, and {NEW} gives Open. With no allocations
                                 // both flags keep their start values and the state is Open.
                                 foreach (BxPPSDataSet.ResourceAllocationRow resLine in bookingResources.Rows)
                                 {
@@ -380,11 +381,11 @@ namespace BxPPSBLLModules
                                         case BxPPSDataSet.VVOperationResourceStateEnum.IN_SETUP:
                                         case BxPPSDataSet.VVOperationResourceStateEnum.IN_JOB:
                                         case BxPPSDataSet.VVOperationResourceStateEnum.IN_TEARDOWN:
-                                        case BxPPSDataSet.VVOperationResourceStateEnum.CLOSED:
+                                        case BxPPSDataSet.VVOperationResourceStateEnum.PAUSED:
                                             anyResNotNew = true;
                                             anyResNotClosed = false;
                                             break;
-                                        case BxPPSDataSet.VVOperationResourceStateEnum.PAUSED:
+                                        case BxPPSDataSet.VVOperationResourceStateEnum.CLOSED:
                                             anyResNotNew = true;
                                             break;
                                     }

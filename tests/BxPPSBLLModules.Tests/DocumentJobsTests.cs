@@ -87,13 +87,13 @@ namespace BxPPSBLLModules.Tests
                 Mat(db, "PM1", "E1", "MAT", "M1", delivered: 1);
                 string msg;
 
-                int key = new BxPPSBLLModule(db.Session).IssueForProduction(db.Session, Issue(("L1", 1, "M1", 4m)), null, 1, Date,
+                int key = new BxPPSBLLModule(db.Session).IssueForProduction(db.Session, Issue(("L1", 1, "M1", 4m), ("L2", 1, "M1", 2m)), null, 1, Date,
                     "E1", "r2", "c", "j", true, out msg, "01");
 
                 Assert.Equal(key, Docs(db, 60).Single()["DocEntry"]);
-                Assert.Equal(new[] { "202:1:1:4" }, BaseRefs(db, key));
+                Assert.Equal(new[] { "202:1:1:4", "202:1:1:2" }, BaseRefs(db, key));
                 Assert.Equal("500", PuODocNum(db, key));
-                Assert.Equal(5m, Qty(db, "QuantityDelivered", "PM1"));
+                Assert.Equal(7m, Qty(db, "QuantityDelivered", "PM1"));
             }
         }
 

@@ -230,13 +230,17 @@ namespace BxPPSBLLModules.Tests
                 Assert.Equal("0 4 1 125.7", Allocations(db));
 
                 Assert.True(Post(db, TestData.Booking(Pc.MachinePause), null, null, out message), message);
-                Assert.Equal("2 4 1 4 1 125.7", Operation(db));
+                Assert.Equal("1 4 1 4 1 125.7", Operation(db));
                 Assert.Equal("4 4 1 125.7", Allocations(db));
 
                 db.Allocation("RA2", "OP1", Rs.CLOSED);
                 Assert.True(Post(db, TestData.Booking(Pc.MachineReady), null, null, out message), message);
                 Assert.Equal("1 4 1 4 1 125.7", Operation(db));
-                Assert.Equal("4 4 1 125.7;5 0 0 0", Allocations(db));
+                Assert.Equal("2 4 1 125.7;5 0 0 0", Allocations(db));
+
+                Assert.True(Post(db, TestData.Booking(Pc.MachineClose), null, null, out message), message);
+                Assert.Equal("2 4 1 4 1 125.7", Operation(db));
+                Assert.Equal("5 4 1 125.7;5 0 0 0", Allocations(db));
             }
         }
 
