@@ -11,7 +11,7 @@ using Table = BxPPSDataSets.BxPPSDataSet;
 using BxPPSDALModule = BxPPSDALModules.BxPPSDALModule;
 using BxIADONETTransaction = BxDALInterfaces.BxIADONETTransaction;
 using BxCoreUtility = BxLibCore.BxCoreUtility;
-using Ww = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
+using BxPPSDataObjectSet = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
 
 namespace BxPPSBLLModules
 {
@@ -51,25 +51,25 @@ namespace BxPPSBLLModules
 					operationIds.Add(pdcBookingRow.ProductionOrderOperationID);
 			}
 						
-			Ww.ProductionOrdersObjectList prodOrds = ProdOrdersQueryByDocEntriesInTransaction(prodOrderDocEntries, dal, tx);
-			Ww.ProductionOrders_LinesObjectList prodOrderLines = ProdOrderLinesQueryByBxIDsInner(dal, tx, operationIds);
+			BxPPSDataObjectSet.ProductionOrdersObjectList prodOrds = ProdOrdersQueryByDocEntriesInTransaction(prodOrderDocEntries, dal, tx);
+			BxPPSDataObjectSet.ProductionOrders_LinesObjectList prodOrderLines = ProdOrderLinesQueryByBxIDsInner(dal, tx, operationIds);
 
 			foreach (Table.PDCBookingRow pdcBooking in pdcBookingRows)
 			{
-				Ww.ProductionOrdersObjectRow prodOrd = prodOrds.FindByDocEntry(pdcBooking.ProductionOrderDocEntry);
-				Ww.ProductionOrders_LinesObjectRow prodOrderLine = prodOrderLines.FindRowByBxID(pdcBooking.ProductionOrderOperationID);
+				BxPPSDataObjectSet.ProductionOrdersObjectRow prodOrd = prodOrds.FindByDocEntry(pdcBooking.ProductionOrderDocEntry);
+				BxPPSDataObjectSet.ProductionOrders_LinesObjectRow prodOrderLine = prodOrderLines.FindRowByBxID(pdcBooking.ProductionOrderOperationID);
 
 				// prodOrd is used further down without a null check, so each booking's order entry
 				// must be present in the queried orders.
 				if (prodOrderLine != null)
 				{
-					Ww.ProductionOrderOperationObjectRow prodOrderOperation = ProdOrderOperationGetByCodeInner(
+					BxPPSDataObjectSet.ProductionOrderOperationObjectRow prodOrderOperation = ProdOrderOperationGetByCodeInner(
 						prodOrderLine.BxID, false, false, dal, tx);
 
-					Ww.ProductionOrders_LinesObjectList milestonedComponents =
+					BxPPSDataObjectSet.ProductionOrders_LinesObjectList milestonedComponents =
 						MaterialsGetAllMilestonedForProdOrderOperationAndPDCBookingInner(dal, tx, pdcBooking);
 					
-					foreach (Ww.ProductionOrders_LinesObjectRow milestonedComponent in milestonedComponents)
+					foreach (BxPPSDataObjectSet.ProductionOrders_LinesObjectRow milestonedComponent in milestonedComponents)
 					{
 						// Only components in the same milestone group as the booked operation are
 						// issued, and those without a milestone type are skipped.
@@ -127,10 +127,10 @@ namespace BxPPSBLLModules
 						rejectedMultiplier = pdcBooking.RejectedQuantity / prodOrderOperation.PlannedQuantity;
 					}					
 
-					Ww.ProductionOrders_LinesObjectList proms =
+					BxPPSDataObjectSet.ProductionOrders_LinesObjectList proms =
 						ProductsGetAllMilestonedForProdOrderOperationAndPDCBookingInner(dal, tx, pdcBooking);
 
-					foreach (Ww.ProductionOrders_LinesObjectRow prom in proms)
+					foreach (BxPPSDataObjectSet.ProductionOrders_LinesObjectRow prom in proms)
 					{
 						Table.PDCProductQuantitiesRow row = receivedProducts.NewPDCProductQuantitiesRow();
 
@@ -464,7 +464,7 @@ namespace BxPPSBLLModules
 				{
 					if (UserQueryExecute_PDCAutoReleaseOperationAllocations(session, pdcBooking))
 					{
-						Ww.ProductionOrderOperationObjectRow prodOrderOperation =
+						BxPPSDataObjectSet.ProductionOrderOperationObjectRow prodOrderOperation =
 							ProdOrderOperationGetByCode(session, pdcBooking.ProductionOrderOperationID);
 						freeAllocationForOperation(prodOrderOperation);
 					}

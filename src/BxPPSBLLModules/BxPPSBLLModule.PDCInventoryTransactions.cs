@@ -8,7 +8,7 @@ using BxPPSDALModules;
 using BxPPSDataSets;
 using BxPPSLocalization;
 
-using IVDatasets = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
+using BxPPSDataObjectSet = BxPPSDataSets.DataObjects.BxPPSDataObjectSet;
 
 
 namespace BxPPSBLLModules
@@ -138,7 +138,7 @@ namespace BxPPSBLLModules
 		/// </summary>
 		int InventoryTransactions_HeaderByProducts(BxDBConnectionParams session, BxPPSDALModule dal, BxIADONETTransaction atx,
 			// Serial batch data:
-			BxDictionary<string, IVDatasets.ProductionOrders_LinesObjectRow> previousByUfProductsLines,
+			BxDictionary<string, BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> previousByUfProductsLines,
 			BxPPSDataSet.PDCProductQuantitiesDataTable pdcProductsThisBooking,
 			BxPPSDataSet.PDCSerialBatchDataTable pdcSerialBatchesThisBooking,
 			int code,
@@ -291,7 +291,7 @@ namespace BxPPSBLLModules
 
 				foreach (string id in previousByUfProductsLines.Keys)
 				{
-					IVDatasets.ProductionOrders_LinesObjectRow solp = previousByUfProductsLines[id];
+					BxPPSDataObjectSet.ProductionOrders_LinesObjectRow solp = previousByUfProductsLines[id];
 
 					BxPPSDataSet.GoodsIssueLineRequestRow gl = goodsIssueAdjustmentLines.NewGoodsIssueLineRequestRow();
 					gl.ItemCodeTrans = solp.ItemNoSBO;
@@ -342,7 +342,7 @@ namespace BxPPSBLLModules
 			{
 				if (dr.UsedQuantity > decimal.Zero)
 				{
-					IVDatasets.ProductionOrders_LinesObjectRow prodOrderline =
+					BxPPSDataObjectSet.ProductionOrders_LinesObjectRow prodOrderline =
 						dal.ProdOrderLineQuery(atx, BxModuleBase.ClauseEQ(BxPPSDataSet.Me.ProductionOrders_Lines.BxIDColumn, dr.ProductionOrderMaterialLineID), null);
 
 					BxPPSDataSet.IssueForProductionLineRequestRow ifpl = issueForProdLines.NewIssueForProductionLineRequestRow();
