@@ -236,7 +236,7 @@ namespace BxPPSBLLModules
                                                                     BxPPSDataSet.Me.PDCSerialBatch.BookingCodeColumn, booking.Code));
 
                                 // create serial/batch quantities if not already done
-                                BxPPSDataSet.PDCSerialBatchDataTable newlyCreatedSerBatForMaterial =
+                                BxPPSDataSet.PDCSerialBatchDataTable newlyCreatedSerialBatches =
                                     BxPPSDataSet.Me.NewPDCSerialBatchDataTable();
                                 foreach (BxPPSDataSet.PDCMaterialQuantitiesRow pdcMaterialQRow in pdcMaterialsThisBooking.Rows)
                                 {
@@ -261,7 +261,7 @@ namespace BxPPSBLLModules
                                         // generate serial/batch quantities from user query
                                         GenerateSerialBatchQuantitiesForMaterialFromUserQuery_PDC(stx, booking,
                                                                                                     pdcMaterialQRow, itemsRow,
-                                                                                                    newlyCreatedSerBatForMaterial,
+                                                                                                    newlyCreatedSerialBatches,
                                         BxPPS_BLL.BxPPS_BLLModulesManager.Get(session).GetSequenceService());
                                     }
                                 }
@@ -286,41 +286,41 @@ namespace BxPPSBLLModules
                                         if (pdcProductQRow.CompletedQuantity > 0.0M)
                                             GenerateSerialBatchQuantitiesForProductFromUserQuery_PDC(stx, booking,
                                                                                             pdcProductQRow, itemsRow, false,
-                                                                                            newlyCreatedSerBatForMaterial,
+                                                                                            newlyCreatedSerialBatches,
                                         BxPPS_BLLModulesManager.Get(session).GetSequenceService());
                                         if (pdcProductQRow.RejectedQuantity > 0.0M)
                                             GenerateSerialBatchQuantitiesForProductFromUserQuery_PDC(stx, booking,
                                                                                 pdcProductQRow, itemsRow, true,
-                                                                                newlyCreatedSerBatForMaterial,
+                                                                                newlyCreatedSerialBatches,
                                         BxPPS_BLLModulesManager.Get(session).GetSequenceService());
                                     }
                                 }
 
                                 // import newly created Materials & Products
-                                stx.UpdateUserTable(newlyCreatedSerBatForMaterial);
+                                stx.UpdateUserTable(newlyCreatedSerialBatches);
                                 // New rows are saved first and then merged into the in-memory set,
                                 // so the document builders below see existing and new serial/batch
                                 // rows together.
-                                foreach (BxPPSDataSet.PDCSerialBatchRow serBatRow in newlyCreatedSerBatForMaterial)
+                                foreach (BxPPSDataSet.PDCSerialBatchRow serBatRow in newlyCreatedSerialBatches)
                                 {
                                     pdcSerialBatchQuantities.ImportRow(serBatRow);
                                 }
 
                                 // prepare batch input for DI-API Material Iterations
-                                int dummyDocumentLinesCounter = 1;
-                                BxPPSDataSet.IssueForProductionLineRequestDataTable issueRequestDataTable = BxPPSDataSet.Me.NewIssueForProductionLineRequestDataTable();
-                                BxPPSDataSet.GoodsIssueLineRequestDataTable issueReceiptDocInfo = BxPPSDataSet.Me.NewGoodsIssueLineRequestDataTable();
-                                BxPPSDataSet.ReceiptFromProductionMainProductLineRequestDataTable finGoodDocInfo = BxPPSDataSet.Me.NewReceiptFromProductionMainProductLineRequestDataTable();
-                                BxPPSDataSet.ReceiptFromProductionByOrUfProductLineRequestDataTable recieptByByOrUfProdDocInfo = BxPPSDataSet.Me.NewReceiptFromProductionByOrUfProductLineRequestDataTable();
-                                BxPPSDataSet.GoodsIssueLineRequestDataTable issueIssueReciptLineRequestDataTable = BxPPSDataSet.Me.NewGoodsIssueLineRequestDataTable();
-                                BxPPSDataSet.IssueReceiptLineSerialBatchRequestDataTable SerialBatchRequestDataTable = BxPPSDataSet.Me.NewIssueReceiptLineSerialBatchRequestDataTable();
+                                int requestLineCode = 1;
+                                BxPPSDataSet.IssueForProductionLineRequestDataTable issueForProdLines = BxPPSDataSet.Me.NewIssueForProductionLineRequestDataTable();
+                                BxPPSDataSet.GoodsIssueLineRequestDataTable goodsIssueLines = BxPPSDataSet.Me.NewGoodsIssueLineRequestDataTable();
+                                BxPPSDataSet.ReceiptFromProductionMainProductLineRequestDataTable receiptFromProdMainProducts = BxPPSDataSet.Me.NewReceiptFromProductionMainProductLineRequestDataTable();
+                                BxPPSDataSet.ReceiptFromProductionByOrUfProductLineRequestDataTable receiptFromProdByUfProducts = BxPPSDataSet.Me.NewReceiptFromProductionByOrUfProductLineRequestDataTable();
+                                BxPPSDataSet.GoodsIssueLineRequestDataTable goodsIssueAdjustmentLines = BxPPSDataSet.Me.NewGoodsIssueLineRequestDataTable();
+                                BxPPSDataSet.IssueReceiptLineSerialBatchRequestDataTable issueReceiptLineSerialBatches = BxPPSDataSet.Me.NewIssueReceiptLineSerialBatchRequestDataTable();
 
-                                dummyDocumentLinesCounter = InventoryTransactions_Materials(dal, atx, pdcMaterialsThisBooking, pdcSerialBatchQuantities, dummyDocumentLinesCounter, issueRequestDataTable, recieptByByOrUfProdDocInfo, SerialBatchRequestDataTable);
-                                dummyDocumentLinesCounter = InventoryTransactions_HeaderByProducts(session, dal, atx, itemToProdLinesForByProductsAndFactors, pdcProductsThisBooking, pdcSerialBatchQuantities, dummyDocumentLinesCounter, issueReceiptDocInfo, finGoodDocInfo, recieptByByOrUfProdDocInfo, issueIssueReciptLineRequestDataTable, SerialBatchRequestDataTable);
+                                requestLineCode = InventoryTransactions_Materials(dal, atx, pdcMaterialsThisBooking, pdcSerialBatchQuantities, requestLineCode, issueForProdLines, receiptFromProdByUfProducts, issueReceiptLineSerialBatches);
+                                requestLineCode = InventoryTransactions_HeaderByProducts(session, dal, atx, itemToProdLinesForByProductsAndFactors, pdcProductsThisBooking, pdcSerialBatchQuantities, requestLineCode, goodsIssueLines, receiptFromProdMainProducts, receiptFromProdByUfProducts, goodsIssueAdjustmentLines, issueReceiptLineSerialBatches);
 
                                 // Errors from document creation are collected into result instead
                                 // of being thrown.
-                                InventoryTransactions_ExecutingInventoryTransactions(booking, dal, atx, ref result, stx, issueRequestDataTable, issueReceiptDocInfo, finGoodDocInfo, recieptByByOrUfProdDocInfo, issueIssueReciptLineRequestDataTable, SerialBatchRequestDataTable);
+                                InventoryTransactions_ExecutingInventoryTransactions(booking, dal, atx, ref result, stx, issueForProdLines, goodsIssueLines, receiptFromProdMainProducts, receiptFromProdByUfProducts, goodsIssueAdjustmentLines, issueReceiptLineSerialBatches);
 
                                 // A posting error cancels all documents of this booking, and the
                                 // allocation, operation and quantity updates below are not done.

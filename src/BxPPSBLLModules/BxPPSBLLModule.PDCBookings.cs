@@ -127,50 +127,50 @@ namespace BxPPSBLLModules
 						rejectedMultiplier = pdcBooking.RejectedQuantity / prodOrderOperation.PlannedQuantity;
 					}					
 
-					BxPPSDataObjectSet.ProductionOrders_LinesObjectList proms =
+					BxPPSDataObjectSet.ProductionOrders_LinesObjectList milestonedProducts =
 						ProductsGetAllMilestonedForProdOrderOperationAndPDCBookingInner(dal, tx, pdcBooking);
 
-					foreach (BxPPSDataObjectSet.ProductionOrders_LinesObjectRow prom in proms)
+					foreach (BxPPSDataObjectSet.ProductionOrders_LinesObjectRow milestonedProduct in milestonedProducts)
 					{
 						Table.PDCProductQuantitiesRow row = receivedProducts.NewPDCProductQuantitiesRow();
 
 						if (!BxCoreUtility.IsEmpty(pdcBooking.Code))
 							row.BookingCode = pdcBooking.Code;
 
-						row.ProductCode = prom.ItemNoSBO;							
+						row.ProductCode = milestonedProduct.ItemNoSBO;							
 						
 						if (pdcBooking.PostingCode == Table.VVPDCPostingCodeEnum.StartJob)
 						{							
 							// A StartJob books the full planned quantity against products with the
 							// sign of BaseQuantitySBO flipped, and it records no rejects.
-							row.CompletedQuantity = prodOrderOperation.PlannedQuantity * -prom.BaseQuantitySBO;
+							row.CompletedQuantity = prodOrderOperation.PlannedQuantity * -milestonedProduct.BaseQuantitySBO;
 							row.RejectedQuantity = 0.0M;
 						}
 						else
 						{
-							row.CompletedQuantity = prom.PlannedInhouseQuantityTrans * unrejectedMultiplier;
-							row.RejectedQuantity = prom.PlannedInhouseQuantityTrans * rejectedMultiplier;
+							row.CompletedQuantity = milestonedProduct.PlannedInhouseQuantityTrans * unrejectedMultiplier;
+							row.RejectedQuantity = milestonedProduct.PlannedInhouseQuantityTrans * rejectedMultiplier;
 
-							if (prom.MilestoneType == Table.VVMilestoneTypeEnum.WipMaterialOutput)
+							if (milestonedProduct.MilestoneType == Table.VVMilestoneTypeEnum.WipMaterialOutput)
 							{
 								// For WIP output the totals already booked on this work centre and
 								// operation are added, scaled by the negated base quantity. The
 								// first call sums completed and the second sums rejected, which
 								// the fourth argument selects.
-								row.CompletedQuantity += (-prom.BaseQuantitySBO)
+								row.CompletedQuantity += (-milestonedProduct.BaseQuantitySBO)
 									* TotalCompletedOrRejectedQuantityBookedForWorkCenterAndOperationIDInner(dal, tx,
 										pdcBooking.WorkCenter, pdcBooking.ProductionOrderOperationID,
 										false, true, false);
-								row.RejectedQuantity += (-prom.BaseQuantitySBO)
+								row.RejectedQuantity += (-milestonedProduct.BaseQuantitySBO)
 									* TotalCompletedOrRejectedQuantityBookedForWorkCenterAndOperationIDInner(dal, tx,
 										pdcBooking.WorkCenter, pdcBooking.ProductionOrderOperationID,
 										true, true, false);
 							}
 						}
 						
-						row.ProductionOrderProductLineID = prom.BxID;
+						row.ProductionOrderProductLineID = milestonedProduct.BxID;
 
-						switch (prom.RowType)
+						switch (milestonedProduct.RowType)
 						{
 							case Table.VVBOMRowTypeEnum.Byproduct:
 								row.ProductType = Table.VVProductTypeEnum.Byproduct;
@@ -182,9 +182,9 @@ namespace BxPPSBLLModules
 								// Only byproducts and intermediate products are valid here. Any
 								// other row type stops generation, and the caller's transaction is
 								// rolled back.
-								throw new Exception("Invalid row type " + prom.RowType + " for product "
-									+ prom.ItemNoSBO + " DocEntry: " + prom.DocumentAbsoluteEntrySBO
-									+ " BxID: " + prom.BxID);
+								throw new Exception("Invalid row type " + milestonedProduct.RowType + " for product "
+									+ milestonedProduct.ItemNoSBO + " DocEntry: " + milestonedProduct.DocumentAbsoluteEntrySBO
+									+ " BxID: " + milestonedProduct.BxID);
 						}
 
 						row.ProductionOrderOperationID = prodOrderLine.BxID;

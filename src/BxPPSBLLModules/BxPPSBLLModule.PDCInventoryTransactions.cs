@@ -62,10 +62,10 @@ namespace BxPPSBLLModules
 
 			string errorMessage = null;
 
-			// proMT is the reference text for the receipts and issues. proAD is built from a
-			// separate format and is used only for the adjustment goods issue.
-			string proMT = L.PDCBookingForProductionOrderOperationFormat(booking.ProductionOrderDocNum, booking.ProductionOrderOperationID);
-			string proAD = L.PDCStockAdjustmentForProductionOrderOperationFormat(booking.ProductionOrderDocNum, booking.ProductionOrderOperationID);
+			// bookingComment goes into the comments of the receipts and issues. adjustmentComment is
+			// built from a separate format and is used only for the adjustment goods issue.
+			string bookingComment = L.PDCBookingForProductionOrderOperationFormat(booking.ProductionOrderDocNum, booking.ProductionOrderOperationID);
+			string adjustmentComment = L.PDCStockAdjustmentForProductionOrderOperationFormat(booking.ProductionOrderDocNum, booking.ProductionOrderOperationID);
 
 
 			if (errorMessage == null)
@@ -73,7 +73,7 @@ namespace BxPPSBLLModules
 				if (receiptFromProdMainProducts.Count > 0)
 				{
 					dal.ReceiptFromProductionMainProduct(stx, receiptFromProdMainProducts, issueReceiptLineSerialBatches,
-						BxCoreUtility.NULL_Int, docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCMainProductReceipt + proMT, null,
+						BxCoreUtility.NULL_Int, docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCMainProductReceipt + bookingComment, null,
 						false, ref errorMessage, booking.PostingDate, GetDocumentNumberingSeries_ReceiptFromProduction(stx));
 
 					AppendResult(ref result, errorMessage);
@@ -84,7 +84,7 @@ namespace BxPPSBLLModules
 				if (receiptFromProdByUfProducts.Count > 0)
 				{
 					dal.ReceiptFromProductionByOrUfProduct(stx, receiptFromProdByUfProducts, issueReceiptLineSerialBatches,
-						BxCoreUtility.NULL_Int, docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCByUfProductReceipt + proMT, null,
+						BxCoreUtility.NULL_Int, docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCByUfProductReceipt + bookingComment, null,
 						false, ref errorMessage, booking.PostingDate, GetDocumentNumberingSeries_ReceiptFromProduction(stx));
 
 					AppendResult(ref result, errorMessage);
@@ -98,7 +98,7 @@ namespace BxPPSBLLModules
 					// parameter. Whatever it leaves there decides whether the goods issues still
 					// run.
 					IssueForProduction(atx, stx, issueForProdLines, issueReceiptLineSerialBatches, booking.ProductionOrderDocEntry, BxCoreUtility.NULL_Int,
-						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCMaterialsIssue + proMT, null,
+						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCMaterialsIssue + bookingComment, null,
 						false, out errorMessage, booking.PostingDate, GetDocumentNumberingSeries_IssueForProduction(stx), null, null);
 
 					AppendResult(ref result, errorMessage);
@@ -109,7 +109,7 @@ namespace BxPPSBLLModules
 				if (goodsIssueLines.Count > 0)
 				{
 					dal.GoodsIssue(stx, goodsIssueLines, issueReceiptLineSerialBatches,
-						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCGoodsIssue + proMT, null,
+						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCGoodsIssue + bookingComment, null,
 						false, ref errorMessage, booking.PostingDate, GetDocumentNumberingSeries_GoodsIssue(stx));
 
 					AppendResult(ref result, errorMessage);
@@ -120,7 +120,7 @@ namespace BxPPSBLLModules
 				if (goodsIssueAdjustmentLines.Count > 0)
 				{
 					dal.GoodsIssue(stx, goodsIssueAdjustmentLines, issueReceiptLineSerialBatches,
-						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCGoodsIssueAdjust + proAD, null,
+						docTime, BXPREFIX_BXP + booking.Code, BXPREFIX_PDCGoodsIssueAdjust + adjustmentComment, null,
 						false, ref errorMessage, booking.PostingDate, GetDocumentNumberingSeries_GoodsIssue(stx));
 
 					AppendResult(ref result, errorMessage);

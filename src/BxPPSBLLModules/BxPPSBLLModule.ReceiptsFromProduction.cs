@@ -61,11 +61,11 @@ namespace BxPPSBLLModules
             dict.Add("[%10]", !string.IsNullOrEmpty(fromWarehouse) ? fromWarehouse : "");
             // The result maps each serial or batch number to its quantity, so a number can appear
             // only once. Every entry becomes one row.
-            var dict2 = UserQueryExecute_PDCSerialBatchQuantities(tx, "bxtc_pdc_serial_batch_materials", "BxTCPDC", dict);
+            var serialBatchQuantities = UserQueryExecute_PDCSerialBatchQuantities(tx, "bxtc_pdc_serial_batch_materials", "BxTCPDC", dict);
             var sum = 0.0M;
-            foreach (string key in dict2.Keys)
+            foreach (string key in serialBatchQuantities.Keys)
             {
-                decimal quantity = dict2[key];
+                decimal quantity = serialBatchQuantities[key];
 
                 if (booking is object)
                 {
@@ -175,12 +175,12 @@ namespace BxPPSBLLModules
             dict.Add("[%8]", BxCoreUtility.IntToString(productType));
 
 
-            var dict2 = UserQueryExecute_PDCSerialBatchQuantities(tx, "bxtc_pdc_serial_batch_products", "BxTCPDC", dict);
+            var serialBatchQuantities = UserQueryExecute_PDCSerialBatchQuantities(tx, "bxtc_pdc_serial_batch_products", "BxTCPDC", dict);
             
             var sum = 0.0M;
-            foreach (string key in dict2.Keys)
+            foreach (string key in serialBatchQuantities.Keys)
             {
-                decimal quantity = dict2[key];
+                decimal quantity = serialBatchQuantities[key];
 
                 if (booking is object)
                 {
@@ -328,7 +328,7 @@ namespace BxPPSBLLModules
 
             using (var tx = StartADONETReadOnlyTransaction(DAL, session))
             {
-                using (var tx2 = StartSBODITransaction(DAL, session, false))
+                using (var stx = StartSBODITransaction(DAL, session, false))
                 {
                     try
                     {
@@ -351,37 +351,37 @@ namespace BxPPSBLLModules
                         var polps = DAL.PurchaseOrderLineProductsQuery(tx, filterPOLP);
                         // PDC quantities for the whole production order also supply secondary and
                         // incomplete lines that have no outsourced purchase order line.
-                        var resOPPQ = DAL.PDCProductQuantitiesQueryForProdOrderDocNum(tx, documentNumber);
+                        var pdcProductQuantities = DAL.PDCProductQuantitiesQueryForProdOrderDocNum(tx, documentNumber);
 
                         // Keyed by production order product line ID, so each secondary or
                         // incomplete line produces exactly one goods issue line. This holds even
                         // when both PDC quantities and outsourced purchase order lines refer to
                         // the same line. PDC rows are read first, so they decide which lines are
                         // looked up first.
-                        BxDictionary<string, BxPPSDataSets.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> refPolno2ProdOrderLine2 = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
-                        foreach (BxPPSDataSet.PDCProductQuantitiesRow r in resOPPQ.Rows)
+                        BxDictionary<string, BxPPSDataSets.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> prodOrderLinesByProductLineID = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
+                        foreach (BxPPSDataSet.PDCProductQuantitiesRow r in pdcProductQuantities.Rows)
                             if ((r.ProductType == BxPPSDataSet.VVProductTypeEnum.SecondaryProduct || r.ProductType == BxPPSDataSet.VVProductTypeEnum.IncompleteProduct) &&
-                                !refPolno2ProdOrderLine2.ContainsKey(r.ProductionOrderProductLineID))
+                                !prodOrderLinesByProductLineID.ContainsKey(r.ProductionOrderProductLineID))
                             {
                                 var pol = DAL.ProdOrderLineQuery(tx, BxPPSDataSet.Me.ProductionOrders_Lines.BxIDColumn.ClauseEQ(r.ProductionOrderProductLineID));
-                                refPolno2ProdOrderLine2.Add(r.ProductionOrderProductLineID, pol);
+                                prodOrderLinesByProductLineID.Add(r.ProductionOrderProductLineID, pol);
                             }
                         // Purchase order lines are already filtered by type in SQL. The type test
                         // here repeats that rule, and the ContainsKey check skips lines already
                         // taken from PDC quantities.
                         foreach (BxPPSDataSet.PurchaseOrderLineProductsRow r in polps.Rows)
                             if ((r.ProductType == BxPPSDataSet.VVProductTypeEnum.SecondaryProduct || r.ProductType == BxPPSDataSet.VVProductTypeEnum.IncompleteProduct) &&
-                                !refPolno2ProdOrderLine2.ContainsKey(r.ProductionOrderProductLineID))
+                                !prodOrderLinesByProductLineID.ContainsKey(r.ProductionOrderProductLineID))
                             {
                                 var pol = DAL.ProdOrderLineQuery(tx, BxPPSDataSet.Me.ProductionOrders_Lines.BxIDColumn.ClauseEQ(r.ProductionOrderProductLineID));
-                                refPolno2ProdOrderLine2.Add(r.ProductionOrderProductLineID, pol);
+                                prodOrderLinesByProductLineID.Add(r.ProductionOrderProductLineID, pol);
                             }
 
                         // Create Goods Issue documents for all the secondary and incomplete products.
                         int linepos = 0;
-                        foreach (var poloID in refPolno2ProdOrderLine2.Keys)
+                        foreach (var productLineID in prodOrderLinesByProductLineID.Keys)
                         {
-                            var pol = refPolno2ProdOrderLine2[poloID];
+                            var pol = prodOrderLinesByProductLineID[productLineID];
                             // The sign of the base quantity is flipped, so the goods issue moves
                             // stock the opposite way from the production order line. For example,
                             // mainQuantity 10 with BaseQuantitySBO -0.5 issues 5, while
@@ -407,22 +407,22 @@ namespace BxPPSBLLModules
                         // In that case errorMessage stays null.
                         if (gilrqt.Count > 0)
                         {
-                            var gidt = DAL.GoodsIssue(tx2, gilrqt, null, tx2.DBConnectionParams.GetDateTimeNow(), documentNumber.ToString(),
-                                BXPREFIX_ReceiptFromProductionGoodsIssueAdjust + comments, null, false, out errorMessage, GetDocumentNumberingSeries_GoodsIssue(tx2));
+                            var gidt = DAL.GoodsIssue(stx, gilrqt, null, stx.DBConnectionParams.GetDateTimeNow(), documentNumber.ToString(),
+                                BXPREFIX_ReceiptFromProductionGoodsIssueAdjust + comments, null, false, out errorMessage, GetDocumentNumberingSeries_GoodsIssue(stx));
                         }
 
                         // Both transactions commit only after the goods issue call has returned.
                         // Any exception rolls back whichever one is still open and is rethrown
                         // with the original kept as the inner exception.
                         tx.Commit();
-                        tx2.Commit();
+                        stx.Commit();
                     }
                     catch (Exception e)
                     {
                         if (tx.InTransaction)
                             tx.Rollback();
-                        if (tx2.InTransaction)
-                            tx2.Rollback();
+                        if (stx.InTransaction)
+                            stx.Rollback();
                         // The rethrown exception keeps the original message and attaches the
                         // original as its inner exception.
                         throw new Exception(e.Message, e);
@@ -487,32 +487,32 @@ namespace BxPPSBLLModules
                                 filterPOLP += " AND 1 = 0";
 
                             var polps = dalmodule.PurchaseOrderLineProductsQuery(tx, filterPOLP);
-                            var resOPPQ = dalmodule.PDCProductQuantitiesQueryForProdOrderDocEntry(tx, line.ProductionOrderDocNumTrans);
+                            var pdcProductQuantities = dalmodule.PDCProductQuantitiesQueryForProdOrderDocEntry(tx, line.ProductionOrderDocNumTrans);
 
                             // Deduplicates product lines found through both PDC quantities and
                             // outsourced purchase order lines. Each line is queried once and
                             // issued once per receipt line.
-                            BxDictionary<string, BxPPSDataSets.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> refPolno2ProdOrderLine2 = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
-                            foreach (BxPPSDataSet.PDCProductQuantitiesRow r in resOPPQ.Rows)
+                            BxDictionary<string, BxPPSDataSets.DataObjects.BxPPSDataObjectSet.ProductionOrders_LinesObjectRow> prodOrderLinesByProductLineID = new BxDictionary<string, ProductionOrders_LinesObjectRow>();
+                            foreach (BxPPSDataSet.PDCProductQuantitiesRow r in pdcProductQuantities.Rows)
                                 if ((r.ProductType == BxPPSDataSet.VVProductTypeEnum.SecondaryProduct || r.ProductType == BxPPSDataSet.VVProductTypeEnum.IncompleteProduct) &&
-                                    !refPolno2ProdOrderLine2.ContainsKey(r.ProductionOrderProductLineID))
+                                    !prodOrderLinesByProductLineID.ContainsKey(r.ProductionOrderProductLineID))
                                 {
                                     var pol = dalmodule.ProdOrderLineQuery(tx, BxPPSDataSet.Me.ProductionOrders_Lines.BxIDColumn.ClauseEQ(r.ProductionOrderProductLineID));
-                                    refPolno2ProdOrderLine2.Add(r.ProductionOrderProductLineID, pol);
+                                    prodOrderLinesByProductLineID.Add(r.ProductionOrderProductLineID, pol);
                                 }
                             foreach (BxPPSDataSet.PurchaseOrderLineProductsRow r in polps.Rows)
                                 if ((r.ProductType == BxPPSDataSet.VVProductTypeEnum.SecondaryProduct || r.ProductType == BxPPSDataSet.VVProductTypeEnum.IncompleteProduct) &&
-                                    !refPolno2ProdOrderLine2.ContainsKey(r.ProductionOrderProductLineID))
+                                    !prodOrderLinesByProductLineID.ContainsKey(r.ProductionOrderProductLineID))
                                 {
                                     var pol = dalmodule.ProdOrderLineQuery(tx, BxPPSDataSet.Me.ProductionOrders_Lines.BxIDColumn.ClauseEQ(r.ProductionOrderProductLineID));
-                                    refPolno2ProdOrderLine2.Add(r.ProductionOrderProductLineID, pol);
+                                    prodOrderLinesByProductLineID.Add(r.ProductionOrderProductLineID, pol);
                                 }
 
                             // Create Goods Issue documents for all the secondary and incomplete products.
                             int linepos = 0;
-                            foreach (var poloID in refPolno2ProdOrderLine2.Keys)
+                            foreach (var productLineID in prodOrderLinesByProductLineID.Keys)
                             {
-                                var pol = refPolno2ProdOrderLine2[poloID];
+                                var pol = prodOrderLinesByProductLineID[productLineID];
                                 // Same sign flip as in CompensateStocksForPDCAndOutsourcedLines,
                                 // but scaled by this receipt line's quantity. For example,
                                 // QuantityTrans 4 with BaseQuantitySBO -0.25 gives an issue
@@ -562,14 +562,14 @@ namespace BxPPSBLLModules
             {
                 try
                 {
-                    string comments2 = L.OutsourcingStockAdjustmentForProductionOrderOperationFormat(lines[0].ProductionOrderDocNumTrans);
+                    string adjustmentComments = L.OutsourcingStockAdjustmentForProductionOrderOperationFormat(lines[0].ProductionOrderDocNumTrans);
                     if (gilrqt.Count > 0)
                     {
                         string errorMessageGoodsIssue;
                         // Unlike the in-house compensation, this call passes the serial and batch
                         // requests and true for the boolean flag.
                         var gidt = DAL.GoodsIssue(tx, gilrqt, serialsBatches, tx.DBConnectionParams.GetDateTimeNow(), lines[0].ProductionOrderDocNumTrans.ToString(),
-                            BXPREFIX_OutsourcingGoodsIssueAdjust + comments2, null, true, out errorMessageGoodsIssue, GetDocumentNumberingSeries_GoodsIssue(tx));
+                            BXPREFIX_OutsourcingGoodsIssueAdjust + adjustmentComments, null, true, out errorMessageGoodsIssue, GetDocumentNumberingSeries_GoodsIssue(tx));
                         // Appends the goods issue message to any message from the receipt instead
                         // of overwriting it. If the receipt reported nothing, the goods issue
                         // message is used as it stands.
