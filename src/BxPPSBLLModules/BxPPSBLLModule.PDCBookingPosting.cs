@@ -362,8 +362,7 @@ namespace BxPPSBLLModules
                                 #region Recalculate Operation State
                                 // Only the first operation is used; the query filters by the
                                 // operation code of the booking.
-                                var operation = operations[0] as BxPPSDataObjectSet.ProductionOrderOperationObjectRow;
-                                bool anyResNotOperating = false;
+                                var operation = operations[0];
                                 bool anyResNotNew = false;
                                 bool anyResNotClosed = true;
                                 // The operation state is derived from all its allocations.
@@ -478,7 +477,7 @@ namespace BxPPSBLLModules
                                 // the postings, so the booking cannot show Done without its
                                 // documents.
                                 booking.InventoryProcessError = "";
-                                stx.UpdateUserTable((BxPPSDataSet.PDCBookingDataTable)booking.Table);
+                                stx.UpdateUserTable(booking.Table);
 
                                 stx.Commit();
                                 #endregion

@@ -608,9 +608,7 @@ namespace BxPPSBLLModules
 			// The booking is reloaded by its new code so processing works on the stored row and
 			// not on the caller's copy.
 			pdcBooking = PDCBookingGetByCode(session, pdcBookingCode);
-			bool success = PDCBookingProcess(session, pdcBooking, out message, freeAllocationForOperation);
-
-			return success;
+			return PDCBookingProcess(session, pdcBooking, out message, freeAllocationForOperation);
 		}
 
 		public virtual string PDCBookingCreate(BxDALInterfaces.BxDBConnectionParams session,

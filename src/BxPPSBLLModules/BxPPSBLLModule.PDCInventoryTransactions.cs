@@ -460,19 +460,18 @@ namespace BxPPSBLLModules
 			}
 		}
 
-		void AddSerialBatchForGoodsIssue(object dr,
+		void AddSerialBatchForGoodsIssue(BxPPSDataSet.PDCProductQuantitiesRow dr,
 			BxPPSDataSet.PDCSerialBatchDataTable pdcSerialBatchesThisBooking,
 			BxPPSDataSet.IssueReceiptLineSerialBatchRequestDataTable issueReceiptLineSerialBatches,
 			ref int code)
 		{
-			BxPPSDataSet.PDCProductQuantitiesRow product = (BxPPSDataSet.PDCProductQuantitiesRow)dr;
 			// The goods-issue line took the counter's value just before this call.
 			string reqLineCode = (code - 1).ToString();
 
 			foreach (BxPPSDataSet.PDCSerialBatchRow r in pdcSerialBatchesThisBooking)
 			{
 				if (r.IsForMaterial) continue;
-				if (r.ItemCode != product.ProductCode) continue;
+				if (r.ItemCode != dr.ProductCode) continue;
 				if (r.IsRejected) continue;
 
 				BxPPSDataSet.IssueReceiptLineSerialBatchRequestRow bl =
@@ -525,7 +524,7 @@ namespace BxPPSBLLModules
 
 					// The whole table the booking row belongs to is written back, not only this
 					// row.
-					tx.UpdateUserTable<BxPPSDataSet.PDCBookingDataTable>((BxPPSDataSet.PDCBookingDataTable)booking.Table);
+					tx.UpdateUserTable(booking.Table);
 
 					tx.Commit();
 				}

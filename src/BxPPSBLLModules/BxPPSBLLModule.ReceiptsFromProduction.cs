@@ -407,7 +407,7 @@ namespace BxPPSBLLModules
                         // In that case errorMessage stays null.
                         if (gilrqt.Count > 0)
                         {
-                            var gidt = DAL.GoodsIssue(stx, gilrqt, null, stx.DBConnectionParams.GetDateTimeNow(), documentNumber.ToString(),
+                            DAL.GoodsIssue(stx, gilrqt, null, stx.DBConnectionParams.GetDateTimeNow(), documentNumber.ToString(),
                                 BXPREFIX_ReceiptFromProductionGoodsIssueAdjust + comments, null, false, out errorMessage, GetDocumentNumberingSeries_GoodsIssue(stx));
                         }
 
@@ -568,7 +568,7 @@ namespace BxPPSBLLModules
                         string errorMessageGoodsIssue;
                         // Unlike the in-house compensation, this call passes the serial and batch
                         // requests and true for the boolean flag.
-                        var gidt = DAL.GoodsIssue(tx, gilrqt, serialsBatches, tx.DBConnectionParams.GetDateTimeNow(), lines[0].ProductionOrderDocNumTrans.ToString(),
+                        DAL.GoodsIssue(tx, gilrqt, serialsBatches, tx.DBConnectionParams.GetDateTimeNow(), lines[0].ProductionOrderDocNumTrans.ToString(),
                             BXPREFIX_OutsourcingGoodsIssueAdjust + adjustmentComments, null, true, out errorMessageGoodsIssue, GetDocumentNumberingSeries_GoodsIssue(tx));
                         // Appends the goods issue message to any message from the receipt instead
                         // of overwriting it. If the receipt reported nothing, the goods issue

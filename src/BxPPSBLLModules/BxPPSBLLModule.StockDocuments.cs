@@ -374,11 +374,7 @@ namespace BxPPSBLLModules
                 errorMessage = doc.Add(throwExceptionOnError);
                 // The new document's key is read from the company right after Add and parsed as
                 // the returned DocEntry.
-                string dKey = ((BxSBODITransaction)tx).Company.GetNewObjectKey();
-                int result = dKey.IntParse();
-                lastLine = 0;
-
-                return result;
+                return ((BxSBODITransaction)tx).Company.GetNewObjectKey().IntParse();
             }
         }
 

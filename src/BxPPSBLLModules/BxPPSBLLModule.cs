@@ -5,14 +5,6 @@ namespace BxPPSBLLModules
     public partial class BxPPSBLLModule : BxDALInterfaces.BxBLLModule
     {
         /// <summary>
-        /// Connection settings for the database this module works against; kept per instance of the
-        /// partial class.
-        /// </summary>
-        private BxDALInterfaces.BxDBConnectionParams myDBConnectionParams;
-        private BxPPSDALModules.BxPPSDALModule myDAL;
-        private String myTempCode;
-
-        /// <summary>
         /// Document type number the ERP uses for goods issues.
         /// </summary>
         protected const int DOCTYPE_GoodsIssue = 60;
